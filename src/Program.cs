@@ -30,8 +30,10 @@ namespace NorveNex
                 string file = System.IO.Path.Combine(loc, "config.xml");
                 xDoc.Load(file);
                 // Defaults get no fallback of their own, so their missing attributes end in the
-                // built-in values such as port 25.
-                EventSettings defaults = new EventSettings(xDoc.SelectSingleNode("//Settings/DefaultEventSettings"), null);
+                // built-in values such as port 25; without a defaults section events fall back to
+                // those values directly.
+                XmlNode defaultNode = xDoc.SelectSingleNode("//Settings/DefaultEventSettings");
+                EventSettings defaults = (defaultNode == null) ? null : new EventSettings(defaultNode, null);
                 // Every matching node sends its own mail; duplicate Ids send several, and an
                 // unknown Id sends none yet still exits 0.
                 foreach (XmlNode eventNode in xDoc.SelectNodes("//Settings/EventSettings/EventSetting")) {

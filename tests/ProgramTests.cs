@@ -61,6 +61,11 @@ namespace NorveNex.Tests
             Assert.Null(second.Headers["Cc"]);
             Assert.Equal("Event", second.Subject);
             Assert.Equal("default", second.MessageParts[0].BodyData.Trim());
+
+            // Without DefaultEventSettings a missing attribute such as CC takes its built-in value.
+            (exit, output) = await Run($@"<Settings><EventSettings><EventSetting Id=""alert"" SMTPServer=""localhost"" SMTPPort=""{server.Configuration.Port}"" From=""norvenex@example.com"" To=""ops@example.com"" /></EventSettings></Settings>", "alert");
+            Assert.True(exit == 0, output);
+            Assert.Equal(2, server.ReceivedEmailCount);
         }
 
         [Fact]
