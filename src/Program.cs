@@ -22,7 +22,7 @@ namespace NorveNex
                     Console.WriteLine("Usage: NorveNex.exe EVENTID. Expects file config.xml that defines configuration of events.");
                     Environment.Exit(0);
                 }
-                string evnt = args[0].ToString();
+                string evnt = args[0];
                 XmlDocument xDoc = new XmlDocument();
                 // Resolve config.xml beside the executable, not the working directory, so
                 // scheduled or remote launches find the same file.
