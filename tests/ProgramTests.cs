@@ -41,7 +41,7 @@ namespace NorveNex.Tests
 </Settings>";
 
         [Fact]
-        public async Task SendJobMailsEveryEventOfTheId()
+        public async Task SendsMailForEveryEventOfTheId()
         {
             using SimpleSmtpServer server = SimpleSmtpServer.Start(), secondServer = SimpleSmtpServer.Start();
 
@@ -69,7 +69,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task UsageJobWithoutArgument()
+        public async Task PrintsUsageWithoutArgument()
         {
             var (exit, output) = await Run(Config(25));
 
